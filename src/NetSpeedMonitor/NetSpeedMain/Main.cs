@@ -133,8 +133,10 @@ namespace NetSpeedMonitor
         private void SelctSource_Click(object sender, EventArgs e)
         {
             SelectSource frmsel = new SelectSource(adapters);
-            frmsel.ShowDialog();
-            selct = frmsel.selectIndex;
+            if (frmsel.ShowDialog() == DialogResult.OK)
+            {
+                selct = frmsel.selectIndex;
+            }
         }
 
         private void exit_Click(object sender, EventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -96,28 +97,43 @@ namespace NetSpeedMonitor
         }
 
         [Fact]
-        public void PickInSelectSourceSwitchesTheLabelsAndClosingWithoutAPickKeepsTheAdapter()
+        public void PickInSelectSourceSwitchesTheLabelsAndIsKeptForTheNextStartAndClosingWithoutAPickKeepsTheAdapter()
         {
-            using (Mainfrm form = new Mainfrm())
+            string settings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.txt");
+            string found = File.ReadAllText(settings);
+            int other;
+            try
             {
-                ToolStripItem selectItem = form.ContextMenuStrip.Items[0];
-                WhenDialogOpens(dialog => dialog.Close());
-                selectItem.PerformClick();
-                Assert.Equal(0, Get(form, "selct"));
-
-                int other = ((List<NetworkAdapter>)Get(form, "adapters")).Count - 1;
-                WhenDialogOpens(dialog =>
+                using (Mainfrm form = new Mainfrm())
                 {
-                    ListBox list = dialog.Controls.OfType<ListBox>().Single();
-                    Assert.Equal("lo", list.Items[0]);
-                    list.SelectedIndex = other;
-                    dialog.AcceptButton.PerformClick();
-                });
-                selectItem.PerformClick();
-                Assert.Equal(other, Get(form, "selct"));
-                SendOverLoopback();
-                Call(form, "timer1_Tick", form, EventArgs.Empty);
-                Assert.EndsWith(" KB-D", ((Label)Get(form, "lblDown")).Text);
+                    ToolStripItem selectItem = form.ContextMenuStrip.Items[0];
+                    WhenDialogOpens(dialog => dialog.Close());
+                    selectItem.PerformClick();
+                    Assert.Equal(0, Get(form, "selct"));
+
+                    other = ((List<NetworkAdapter>)Get(form, "adapters")).Count - 1;
+                    WhenDialogOpens(dialog =>
+                    {
+                        ListBox list = dialog.Controls.OfType<ListBox>().Single();
+                        Assert.Equal("lo", list.Items[0]);
+                        list.SelectedIndex = other;
+                        dialog.AcceptButton.PerformClick();
+                    });
+                    selectItem.PerformClick();
+                    Assert.Equal(other, Get(form, "selct"));
+                    SendOverLoopback();
+                    Call(form, "timer1_Tick", form, EventArgs.Empty);
+                    Assert.EndsWith(" KB-D", ((Label)Get(form, "lblDown")).Text);
+                }
+                Assert.Equal("selct:" + other, File.ReadAllText(settings).Trim());
+                using (Mainfrm form = new Mainfrm())
+                {
+                    Assert.Equal(other, Get(form, "selct"));
+                }
+            }
+            finally
+            {
+                File.WriteAllText(settings, found);
             }
         }
 

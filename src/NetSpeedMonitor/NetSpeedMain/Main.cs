@@ -22,6 +22,7 @@ namespace NetSpeedMonitor
         Rect rectShell = new Rect();
         Rect rectBar = new Rect();
         int selct = 0;
+        Config config = new Config(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.txt"));
         List<NetworkAdapter> adapters = new List<NetworkAdapter>();
         private IContainer components = null;
         private TableLayoutPanel tableLayoutPanel1;
@@ -56,6 +57,7 @@ namespace NetSpeedMonitor
         public Mainfrm()
         {
             InitializeComponent();
+            selct = int.Parse(config.Items["selct"]);
             EnumerateNetworkAdapters();
             foreach (NetworkAdapter adapter in adapters)
             {
@@ -136,6 +138,8 @@ namespace NetSpeedMonitor
             if (frmsel.ShowDialog() == DialogResult.OK)
             {
                 selct = frmsel.selectIndex;
+                config.Items["selct"] = selct.ToString();
+                config.Save();
             }
         }
 

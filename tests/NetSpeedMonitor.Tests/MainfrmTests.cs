@@ -71,7 +71,7 @@ namespace NetSpeedMonitor
         }
 
         [Fact]
-        public void TickShowsLoopbackTrafficOfTheLoAdapter()
+        public void TickShowsLoopbackTrafficOfTheLoAdapterAndKeepsTheDashesWithoutAnyAdapter()
         {
             using (Mainfrm form = new Mainfrm())
             {
@@ -82,6 +82,12 @@ namespace NetSpeedMonitor
                 Assert.EndsWith(" MB-D", down);
                 Assert.True(double.Parse(down.Split(' ')[0]) > 9);
                 Assert.EndsWith(" MB-U", ((Label)Get(form, "lblUp")).Text);
+            }
+            using (Mainfrm form = new Mainfrm())
+            {
+                ((List<NetworkAdapter>)Get(form, "adapters")).Clear();
+                Call(form, "timer1_Tick", form, EventArgs.Empty);
+                Assert.Equal("--  KB-D", ((Label)Get(form, "lblDown")).Text);
             }
         }
 

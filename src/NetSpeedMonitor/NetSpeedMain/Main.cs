@@ -122,7 +122,10 @@ namespace NetSpeedMonitor
             {
                 adapter.refresh();
             }
-            SetValue(FormatStr(adapters[selct].UploadSpeedKBps) + "-U", FormatStr(adapters[selct].DownloadSpeedKBps) + "-D");
+            if (selct < adapters.Count)
+            {
+                SetValue(FormatStr(adapters[selct].UploadSpeedKBps) + "-U", FormatStr(adapters[selct].DownloadSpeedKBps) + "-D");
+            }
             hShell = FindWindowEx(IntPtr.Zero, IntPtr.Zero, "Shell_TrayWnd", null);
             hBar = FindWindowEx(hShell, IntPtr.Zero, "ReBarWindow32", null);
 

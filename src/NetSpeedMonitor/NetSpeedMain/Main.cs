@@ -17,8 +17,8 @@ namespace NetSpeedMonitor
     }
     public class Mainfrm : Form
     {
-        nint hShell = new nint();
-        nint hBar = new nint();
+        IntPtr hShell = new IntPtr();
+        IntPtr hBar = new IntPtr();
         Rect rectShell = new Rect();
         Rect rectBar = new Rect();
         int selct = 0;
@@ -33,11 +33,11 @@ namespace NetSpeedMonitor
         private ToolStripMenuItem SelctSource;
         private ToolStripMenuItem exit;
         [DllImport("user32.dll", EntryPoint = "FindWindowEx")]
-        static extern nint FindWindowEx(nint hwndParent, nint hwndChildAfter, string lpszClass, string lpszWindow);
+        static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
         [DllImport("user32.dll", EntryPoint = "SetParent")]
-        static extern int SetParent(nint hWndChild, nint hWndNewParent);
+        static extern int SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
         [DllImport("user32.dll", EntryPoint = "GetWindowRect")]
-        static extern bool GetWindowRect(nint hWnd, ref Rect lpRect);
+        static extern bool GetWindowRect(IntPtr hWnd, ref Rect lpRect);
         private void EnumerateNetworkAdapters()
         {
             PerformanceCounterCategory networkCategory = new PerformanceCounterCategory("Network Interface");
